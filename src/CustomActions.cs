@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Configuration.Install;
-using IWshRuntimeLibrary;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using System.IO;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.IO;
 using System.ServiceProcess;
-using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using File = System.IO.File;
 using Solrovio.Setup.CustomActions.CustomActionHelper;

@@ -4,23 +4,36 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper;
 
 using System;
 using System.Runtime.InteropServices;
+using CobriliBuilderCtrlLib;
 
 /// <summary>Provides all methods and functions needed to import helpsets via CobriliBuilderControl</summary>
+/// <remarks>
+///     Holds a COM object that needs an explicit Uninit and ReleaseComObject in Dispose instead of
+///     waiting for garbage collection.
+/// </remarks>
 internal class CobriliBuilderControlWrapper : IDisposable, ICobriliBuilderControl
 {
     /// <summary>Defines if the object instance has already been disposed</summary>
     private bool _disposed;
 
     /// <summary>COM object of CobriliBuilderControl</summary>
-    private CobriliBuilderCtrlLib.CobriliBuilderControl? _control;
+    private CobriliBuilderControl? _control;
 
     /// <summary>Initializes a new instance of the <see cref="CobriliBuilderControlWrapper" /> class</summary>
     internal CobriliBuilderControlWrapper()
-        => _control = (CobriliBuilderCtrlLib.CobriliBuilderControl) Activator.CreateInstance(
-                          Marshal.GetTypeFromCLSID(new ("B4A65D11-1D2E-48B6-B569-32F05CC4F445"))
-                      );
+        => _control = new CobriliBuilderControl();
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Imports helpfiles from a zipped master helpset
+    /// </summary>
+    /// <param name="path">Absolute path to the zip archive</param>
+    /// <param name="withDialog">Use standard dialog to interact with the user</param>
+    /// <param name="overwrite">Overwrite existing helpset of a different custom language</param>
+    /// <returns>True when the attempt has been successful or has been terminated by the user</returns>
+    /// <remarks>
+    ///     The COM methods take ints rather than bools for their flags. The returned value also counts
+    ///     as success when the user cancels the dialog, so true alone does not prove files were imported.
+    /// </remarks>
     public bool ImportMasterHelpset(string path, bool withDialog, bool overwrite)
         => _control!.ImportMasterHelpset(path, withDialog? 1 : 0, overwrite? 1 : 0);
 
@@ -28,7 +41,9 @@ internal class CobriliBuilderControlWrapper : IDisposable, ICobriliBuilderContro
     public bool ImportHelpset(string path, bool withDialog, bool overwrite)
         => _control!.ImportHelpset(path, withDialog? 1 : 0, overwrite? 1 : 0);
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Call this after a false import result to get the reason from the control.
+    /// </summary>
     public string GetLastErrorMessage()
     {
         return _control!.GetLastErrorMessage();
@@ -58,8 +73,24 @@ internal class CobriliBuilderControlWrapper : IDisposable, ICobriliBuilderContro
         // left untouched.
         if (disposing)
         {
-            // free managed resources
-            _control!.Uninit();
+            try
+            {
+                // free managed resources
+                // Uninit has to run before the reference is released, because the object is
+                // unusable after the release. The IsComObject check skips release for a managed
+                // substitute.
+                _control!.Uninit();
+                if (Marshal.IsComObject(_control))
+                {
+                    Marshal.ReleaseComObject(_control);
+                }
+            }
+            catch (COMException e)
+            {
+                // Turns the COMException into a general Exception and keeps only the message and
+                // HRESULT, so catchers must catch Exception and the original stack is lost.
+                throw new Exception("Unitialized de-allocation of the COM object failed. Cobrili.cobrilibuilder is not available or the Object has no access Rights. ( " + e.Message + "/ ErrorCode: " + e.ErrorCode + ").");
+            }
         }
 
         // This is set on both paths, so a later explicit Dispose after a disposing-false call also

@@ -101,9 +101,7 @@ namespace Solrovio.Setup.CustomActions
                     }
                     else
                     {
-                        // This branch means the uninstall node itself was not found, although the
-                        // message names the value.
-                        CustomActionLogger.Log(String.Format("Registry key '{0}' not found.", bGatewayRegistryInstallLocation));
+                        CustomActionLogger.Log(String.Format("Registry key '{0}' not found.", bGatewayRegistryPath));
                         return ActionResult.Failure;
                     }
                 }

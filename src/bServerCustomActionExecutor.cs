@@ -198,9 +198,8 @@ namespace Solrovio.Setup.CustomActions
 
                     try
                     {
-                        // Only StartPending is awaited, so success means the start was accepted,
-                        // not that the service reached Running.
-                        serviceController.WaitForStatus(ServiceControllerStatus.StartPending, TimeSpan.FromMinutes(2));
+                        // Waits up to 2 minutes for the service to reach Running.
+                        serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(2));
                     }
                     catch (System.ServiceProcess.TimeoutException)
                     {
@@ -230,7 +229,7 @@ namespace Solrovio.Setup.CustomActions
             {
                 // Uninstall writes its log through this context into the named log file; no
                 // command-line parameters are passed.
-                var logContext = new InstallContext("codemeterUninstallService.log", null);
+                var logContext = new InstallContext("codemeterUninstallService.log", new string[0]);
                 try
                 {
                     serviceInstaller.Context = logContext;

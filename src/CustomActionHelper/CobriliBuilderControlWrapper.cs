@@ -4,7 +4,6 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper;
 
 using System;
 using System.Runtime.InteropServices;
-using CobriliBuilderCtrlLib;
 
 /// <summary>Provides all methods and functions needed to import helpsets via CobriliBuilderControl</summary>
 /// <remarks>
@@ -17,11 +16,11 @@ internal class CobriliBuilderControlWrapper : IDisposable, ICobriliBuilderContro
     private bool _disposed;
 
     /// <summary>COM object of CobriliBuilderControl</summary>
-    private CobriliBuilderControl? _control;
+    private CobriliBuilderCtrlLib.CobriliBuilderControl? _control;
 
     /// <summary>Initializes a new instance of the <see cref="CobriliBuilderControlWrapper" /> class</summary>
     internal CobriliBuilderControlWrapper()
-        => _control = new CobriliBuilderControl();
+        => _control = new CobriliBuilderCtrlLib.CobriliBuilderControl();
 
     /// <summary>
     /// Imports helpfiles from a zipped master helpset

@@ -53,7 +53,7 @@ namespace SystemInterface.Diagnostics
 
     public interface IProcess
     {
-        IProcessStartInfo StartInfo { get; set; }
+        IProcessStartInfo StartInfo { set; }
         int ExitCode { get; }
         bool Start();
         void WaitForExit();

@@ -61,16 +61,10 @@ namespace SystemWrapper.Diagnostics
     public class ProcessWrap : IProcess
     {
         readonly Process _instance = new Process();
-        IProcessStartInfo _startInfo;
 
         public IProcessStartInfo StartInfo
         {
-            get => _startInfo;
-            set
-            {
-                _startInfo = value;
-                _instance.StartInfo = value.ProcessStartInfoInstance;
-            }
+            set => _instance.StartInfo = value.ProcessStartInfoInstance;
         }
 
         public int ExitCode => _instance.ExitCode;

@@ -49,6 +49,12 @@ namespace Solrovio.Setup.CustomActions.Tests
                     Assert.Equal(RegistryValueKind.DWord, key.GetValueKind(name));
                 }
             }
+
+            // The key opened in the 64-bit view stays open for reads through the wrapper.
+            using (var key = new RegistryWrapper().OpenLocalMachineSubKey64(CodemeterPath, false))
+            {
+                Assert.Equal("127.0.0.1", key.GetValue("BindAddress"));
+            }
         }
 
         [Fact]

@@ -21,11 +21,9 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         {
             // Forces the 64-bit view whatever the bitness of the process.
             using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-            using (var key = hkcu.OpenSubKey(name, writable))
             {
-                // The key is disposed when the using block ends, so the returned wrapper holds a
-                // closed handle; only its null check stays meaningful.
-                return new SolrovioRegistryKeyWrap(key);
+                // The key stays open in the returned wrapper; disposing the wrapper closes it.
+                return new SolrovioRegistryKeyWrap(hkcu.OpenSubKey(name, writable));
             }
         }
 
@@ -85,15 +83,14 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         public void CreateLocalMachineSubKey(string subkey)
         {
             // CreateSubKey opens the key when it already exists, so repeated calls are harmless.
-            // The returned key handle is discarded without being disposed.
-            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subkey);
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subkey)?.Dispose();
         }
 
         public void CreateLocalMachineSubKey64(string subkey)
         {
             using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                hkcu.CreateSubKey(subkey);
+                hkcu.CreateSubKey(subkey)?.Dispose();
             }
         }
     }

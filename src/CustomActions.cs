@@ -24,15 +24,15 @@ namespace Solrovio.Setup.CustomActions
         [CustomAction]
         public static ActionResult BackupAllImportantApacheFiles(Session session)
         {
-            // OLDBARADIPPATH holds the old install directory, and any non-empty OLDERTHEN17R2
+            // OLDBARADIPPATH holds the path to the old baraDIP.exe, and any non-empty OLDERTHEN17R2
             // value counts as true.
-            var oldProductInstallDirectory = session["OLDBARADIPPATH"];
-            var oldProducterthen1702 = !String.IsNullOrEmpty(session["OLDERTHEN17R2"]);
+            var oldPathToBaraDipExe = session["OLDBARADIPPATH"];
+            var olderThen17R2 = !String.IsNullOrEmpty(session["OLDERTHEN17R2"]);
 
             // create the helper 
             var cae = new DipCustomActionExecutor(session);
 
-            return cae.DoBackupAllImportantApacheFiles(oldProductInstallDirectory, oldProducterthen1702);
+            return cae.DoBackupAllImportantApacheFiles(oldPathToBaraDipExe, olderThen17R2);
         }
 
         /// <summary>
@@ -54,13 +54,13 @@ namespace Solrovio.Setup.CustomActions
         [CustomAction]
         public static ActionResult SetBaraDIPCurrentCommunicationProtocol(Session session)
         {
-            var confSectionName = session["CONF"];
-            var oldProducterthen1702 = !String.IsNullOrEmpty(session["OLDERTHEN17R2"]);
+            var apacheConfFolder = session["CONF"];
+            var olderThen17R2 = !String.IsNullOrEmpty(session["OLDERTHEN17R2"]);
 
             // create the helper 
             var cae = new DipCustomActionExecutor(session);
 
-            return cae.DoSetBaraDIPCurrentCommunicationProtocol(confSectionName, oldProducterthen1702);
+            return cae.DoSetBaraDIPCurrentCommunicationProtocol(apacheConfFolder, olderThen17R2);
         }
 
         /// <summary>

@@ -166,7 +166,7 @@ namespace Solrovio.Setup.CustomActions.Tests
 
             public void Install(Hashtable savedState) => throw new NotSupportedException();
 
-            public void Uninstall(Hashtable p)
+            public void Uninstall(Hashtable savedState)
             {
                 if (UninstallException != null)
                 {

@@ -89,11 +89,11 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         /// <param name="processWrapper"></param>
         /// <param name="serviceControllerFactoryFunc"></param>
         /// <param name="serviceInstallerFactoryFunc"></param>
-        /// <param name="cobriliBuilderControlWrapper"></param>
+        /// <param name="cobriliBuilderControlFactoryFunc"></param>
         public CustomActionExecutorBase(IFile fileWrapper, IDirectory directoryWrapper, IPath pathWrapper, 
             IRegistryWrapper registryWrapper, IEnvironment environmentWrapper, ICustomActionLogger customActionLogger, 
             IProcess processWrapper, Func<string, IServiceController> serviceControllerFactoryFunc,
-            Func<IServiceInstaller> serviceInstallerFactoryFunc, Func<ICobriliBuilderControl> cobriliBuilderControlWrapper)
+            Func<IServiceInstaller> serviceInstallerFactoryFunc, Func<ICobriliBuilderControl> cobriliBuilderControlFactoryFunc)
         {
             // No null checks here: a test that leaves out a wrapper gets a NullReferenceException
             // only when a command first uses it.
@@ -106,8 +106,7 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
             ProcessWrapper = processWrapper;
             ServiceControllerFactoryFunc = serviceControllerFactoryFunc;
             ServiceInstallerFactoryFunc = serviceInstallerFactoryFunc;
-            // This parameter is a factory, not a wrapper instance, despite its name.
-            CobriliBuilderControlFactoryFunc = cobriliBuilderControlWrapper;
+            CobriliBuilderControlFactoryFunc = cobriliBuilderControlFactoryFunc;
         }
     }
 }

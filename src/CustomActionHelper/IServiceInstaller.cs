@@ -22,6 +22,6 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         ServiceProcessInstaller Parent { set; }
 
         void Install(Hashtable savedState);
-        void Uninstall(Hashtable p);
+        void Uninstall(Hashtable savedState);
     }
 }

@@ -20,10 +20,10 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         public IRegistryKey OpenLocalMachineSubKey64(string name, bool writable)
         {
             // Forces the 64-bit view whatever the bitness of the process.
-            using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
                 // The key stays open in the returned wrapper; disposing the wrapper closes it.
-                return new SolrovioRegistryKeyWrap(hkcu.OpenSubKey(name, writable));
+                return new SolrovioRegistryKeyWrap(hklm.OpenSubKey(name, writable));
             }
         }
 
@@ -56,8 +56,8 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         {
             // Unlike SetValue, this does not create the key: a missing key gives a null key and a
             // NullReferenceException on the next line.
-            using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-            using (var key = hkcu.OpenSubKey(keyName, true))
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            using (var key = hklm.OpenSubKey(keyName, true))
             {
                 key.SetValue(regKey, regKeyValue, registryKeyType);
             }
@@ -88,9 +88,9 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
 
         public void CreateLocalMachineSubKey64(string subkey)
         {
-            using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                hkcu.CreateSubKey(subkey)?.Dispose();
+                hklm.CreateSubKey(subkey)?.Dispose();
             }
         }
     }

@@ -76,9 +76,9 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
         {
             // Static call, so it lists every service on the machine whatever service this wrapper
             // controls.
-            var x = ServiceController.GetServices();
+            var services = ServiceController.GetServices();
             var res = new List<IServiceController>();
-            foreach (var serviceController in x)
+            foreach (var serviceController in services)
             {
                 // Each returned wrapper owns its ServiceController, so the caller should dispose
                 // every entry in the list.

@@ -72,9 +72,9 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
             _instance?.Install(savedState);
         }
 
-        public void Uninstall(Hashtable hashtable)
+        public void Uninstall(Hashtable savedState)
         {
-            _instance?.Uninstall(hashtable);
+            _instance?.Uninstall(savedState);
         }
     }
 }

@@ -474,10 +474,10 @@ namespace Solrovio.Setup.CustomActions
                             .Where(x => !RegistryWrapper.ValueExists(key32, x))
                             .ToList();
 
-                        if (registryKeyNames != null && registryKeyNames.Count() > 0)
+                        if (registryKeyNames.Count > 0)
                         {
                             CustomActionLogger.Log(
-                                $"Found '{registryKeyNames.Count()}' missing registry keys in right node.");
+                                $"Found '{registryKeyNames.Count}' missing registry keys in right node.");
                             CopyMissingRegistryKeys(registryKeyNames);
                         }
                     }

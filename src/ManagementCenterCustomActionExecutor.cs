@@ -17,7 +17,7 @@ namespace Solrovio.Setup.CustomActions
     /// <summary>
     /// Provides custom actions for the management center.
     /// </summary>
-    public class ManagementCenterCustomActionExecutor : Solrovio.Setup.CustomActions.CustomActionHelper.CustomActionExecutorBase
+    public class ManagementCenterCustomActionExecutor : CustomActionExecutorBase
     {
         public ManagementCenterCustomActionExecutor(Session session) : base(session)
         {
@@ -77,7 +77,7 @@ namespace Solrovio.Setup.CustomActions
             this.UpdateFilesToImport(helpsetsDirectory, filesToImport);
 
             // An empty folder counts as a failure, the same as a missing folder.
-            if (filesToImport.Count() == 0)
+            if (filesToImport.Count == 0)
             {
                 this.CustomActionLogger.Log(String.Format(@"The helpsets directory not contains any helpsets. (path: {0})", helpsetsDirectory));
                 return ActionResult.Failure;

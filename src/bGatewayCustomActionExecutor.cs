@@ -51,7 +51,7 @@ namespace Solrovio.Setup.CustomActions
                 {
                     // The wrapper may hold no real key when the path is missing; both the type and
                     // the instance are checked before the key is used.
-                    if (bGatewayRegistry as SolrovioRegistryKeyWrap != null && ((SolrovioRegistryKeyWrap)bGatewayRegistry).HasRegistryKeyInstance() == true)
+                    if (bGatewayRegistry is SolrovioRegistryKeyWrap bGatewayRegistryKey && bGatewayRegistryKey.HasRegistryKeyInstance())
                     {
                         CustomActionLogger.Log(String.Format("Found node {0}", bGatewayRegistry));
                         if (RegistryWrapper.ValueExists(bGatewayRegistry, bGatewayRegistryInstallLocation))

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Deployment.WindowsInstaller;
-using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using System.Configuration.Install;
@@ -119,7 +118,7 @@ namespace Solrovio.Setup.CustomActions
                 {
                     this.RegistryWrapper.SetValueWithType64(codemeterRegistryPath, RegistryKey, RegistryValue, RegistryKind);
 
-                    this.CustomActionLogger.Log(String.Format("SetPreInstallCodeMeterRegistryKeys: Registrykey '{0}' set to '{1}' as '{2}'.", RegistryKey, RegistryValue, RegistryKind.ToString()));
+                    this.CustomActionLogger.Log(String.Format("SetPreInstallCodeMeterRegistryKeys: Registrykey '{0}' set to '{1}' as '{2}'.", RegistryKey, RegistryValue, RegistryKind));
                 }
 
                 return ActionResult.Success;
@@ -271,7 +270,6 @@ namespace Solrovio.Setup.CustomActions
                 // reference.
                 NetFwTypeLib.INetFwPolicy2 firewallPolicy = (NetFwTypeLib.INetFwPolicy2)Activator.CreateInstance(
                 Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
-                var firewallProfile = firewallPolicy.CurrentProfileTypes;
 
                 // Rules is walked as a live collection while matches are removed, so the walk goes
                 // on after each deletion.

@@ -7,7 +7,6 @@ namespace NetFwTypeLib
 {
     public interface INetFwPolicy2
     {
-        int CurrentProfileTypes { get; }
         INetFwRules Rules { get; }
     }
 

@@ -16,7 +16,7 @@ namespace Solrovio.Setup.CustomActions.CustomActionHelper
     public abstract class CustomActionExecutorBase
     {
         /// <summary>
-        /// Most Convenient constructor zuse.
+        /// Most convenient constructor to use.
         /// </summary>
         /// <param name="session"></param>
         public CustomActionExecutorBase(Session session)
